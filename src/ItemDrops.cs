@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ItemDrops : MonoBehaviour {
+
+	void Start () {
+        
+	}
+	
+	void Update () {
+		
+	}
+}
