@@ -45,7 +45,7 @@ public class Connect : PunBehaviour {
     public bool loggedIn;
     GUIStyle style = new GUIStyle();
     public bool canLogOut = true;
-    string url = "https://game-server.example";
+    public string url = "https://game-server.example";
     Coroutine playerListCoroutine;
     Coroutine heartbeatCoroutine;
     Coroutine joinGameCoroutine;

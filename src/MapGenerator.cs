@@ -76,7 +76,7 @@ public class MapGenerator : MonoBehaviour {
 		}
 		else
 		{
-            chunks.ForEach(x => {
+            chunks.ToList().ForEach(x => {
                 chunks.Remove(x);
                 Destroy(x);
                 builder.tiles.RemoveAll(y => y.name == x.name);
