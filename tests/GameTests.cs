@@ -136,10 +136,15 @@ public class GameTests
     {
         Login("bob");
         Game.Run("logout");
-        WaitFor(() => map.chunks.Count == 0 && GameObject.FindGameObjectsWithTag("Resource").Length == 0 && Game.connect.players.players.Count == 0);
+        WaitFor(() => Out.Contains("Logged out"));
+        Game.Frame();
+        Game.Frame();
+        Assert.Empty(map.chunks);
         Assert.Empty(GameObject.FindGameObjectsWithTag("Tile"));
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Resource"));
         Assert.Empty(Component.FindObjectOfType<Build>().tiles);
         Assert.True(Game.panels[0].activeSelf);
+        WaitFor(() => Game.connect.players.players.Count == 0);
     }
 
     [Fact]
