@@ -261,7 +261,7 @@ namespace UnityEngine
                 return ((h & 1) == 0 ? fx - i : i - fx) + ((h & 2) == 0 ? fy - j : j - fy);
             }
             float u = Fade(fx), v = Fade(fy);
-            return Clamp((Lerp(Lerp(Corner(0, 0), Corner(1, 0), u), Lerp(Corner(0, 1), Corner(1, 1), u), v) + 1f) / 2f, 0f, 1f);
+            return (Lerp(Lerp(Corner(0, 0), Corner(1, 0), u), Lerp(Corner(0, 1), Corner(1, 1), u), v) + 1f) / 2f;
         }
 
         static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
