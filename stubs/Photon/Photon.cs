@@ -109,7 +109,7 @@ public class PhotonHandler : MonoBehaviour
                 Engine.Send("OnPhotonPlayerConnected", new PhotonPlayer { ID = (int)e["join"] });
                 continue;
             }
-            var view = Engine.objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<PhotonView>()).First(v => v?.viewID == (int)e["view"]);
+            var view = Engine.Active<PhotonView>().First(v => v.viewID == (int)e["view"]);
             foreach (var c in view.gameObject.components)
             {
                 var method = c.GetType().GetMethod((string)e["method"]);

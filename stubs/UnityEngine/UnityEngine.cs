@@ -47,7 +47,8 @@ namespace UnityEngine
             Behaviours().ForEach(b => Call(b, message, args));
         }
 
-        static List<MonoBehaviour> Behaviours() => objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
+        public static IEnumerable<T> Active<T>() => objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>();
+        static List<MonoBehaviour> Behaviours() => Active<MonoBehaviour>().Where(b => b.enabled).ToList();
 
         static void Call(Component c, string message, params object[] args)
         {
@@ -127,7 +128,7 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponentsInChildren<T>() => transform.SelfAndDescendants().SelectMany(t => t.gameObject.components.OfType<T>()).ToArray();
-        public static T FindObjectOfType<T>() => Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() => Engine.Active<T>().FirstOrDefault();
         public static void Destroy(GameObject obj) => Engine.destroyed.Add(obj);
         public static void print(object message) => Debug.Log(message);
 
