@@ -208,7 +208,7 @@ public class Connect : PunBehaviour {
 
     IEnumerator LogOutRequest(){
         if (id == string.Empty){
-            yield return null;
+            yield break;
         }
         WWW get = new WWW(url + "/users/logout/" + id );
         yield return get;
@@ -324,7 +324,7 @@ public class Connect : PunBehaviour {
             if (get.text == "1"){
                 print("Saved Resources");
                 yield return new WaitForSeconds(5.0f);
-                StartCoroutine(SaveResources());
+                if (loggedIn) StartCoroutine(SaveResources());
             }
             else if (get.text == "2"){
                 print("Error saving resources");
@@ -345,9 +345,9 @@ public class Connect : PunBehaviour {
             {
                 print("No resources currently exist");
                 FindObjectOfType<ResourceTracker>().LoadResourcesFromSaveString(get.text);
-                gettingResources = false;
             }
             print(get.error);
+            gettingResources = false;
         }
         else
         {

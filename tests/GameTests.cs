@@ -24,12 +24,13 @@ public class GameTests
         return url;
     }
 
-    string Login(string name)
+    string Login(string name, string failingUrl = null)
     {
         var url = Start();
         Game.Run("create " + name + " pw");
         Game.Run("wait 1");
         Game.Run("login " + name + " pw");
+        Game.connect.url = failingUrl ?? url;
         WaitFor(() => map.chunks.Count == 9);
         return url;
     }
@@ -162,6 +163,9 @@ public class GameTests
         Post(url + "saveResources/" + id + "/");
         WaitFor(() => Post(url + "getResources/" + id) == "12,2;9,9");
     }
+
+    [Fact]
+    public void MapIsGeneratedWhenTheResourcesRequestFails() => Login("frank", "http://127.0.0.1:1");
 
     [Fact]
     public void StressTestCreatesAccounts()
