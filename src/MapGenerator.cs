@@ -117,7 +117,7 @@ public class MapGenerator : MonoBehaviour {
 
 				if (biome == "Oasis")
 				{
-					tile = Instantiate(waterTile, new Vector3(x + xPos, -0.3f, y + yPos), Quaternion.identity, chunks[chunks.Count - 1].transform);
+					tile = Instantiate(waterTile, new Vector3(x + xPos, -0.3f, y + yPos), Quaternion.identity, newChunk.transform);
 				}
 				else if (biome == "Desert")
 				{
@@ -126,12 +126,12 @@ public class MapGenerator : MonoBehaviour {
 						case 3:
 						case 4:
 						case 5:
-							resource = Instantiate(clayTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, chunks[chunks.Count -1].transform);
+							resource = Instantiate(clayTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, newChunk.transform);
 							break;
 							
 					}
 
-					tile = Instantiate(sandTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, chunks[chunks.Count - 1].transform);
+					tile = Instantiate(sandTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, newChunk.transform);
 				}
 				else if (biome == "Forest")
 				{
@@ -140,29 +140,29 @@ public class MapGenerator : MonoBehaviour {
 						case 0:
 						case 1:
 						case 2:
-							resource = Instantiate(woodTile, new Vector3(x + xPos, 1f, y + yPos), Quaternion.identity, chunks[chunks.Count - 1].transform);
+							resource = Instantiate(woodTile, new Vector3(x + xPos, 1f, y + yPos), Quaternion.identity, newChunk.transform);
 							break;
 						case 3:
-							resource = Instantiate(stoneTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, chunks[chunks.Count -1].transform);
+							resource = Instantiate(stoneTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, newChunk.transform);
 							break;
 							
 					}
-					tile = Instantiate(forestTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, chunks[chunks.Count - 1].transform);
+					tile = Instantiate(forestTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, newChunk.transform);
 				}
 				else if (biome == "Tundra")
 				{
 					switch (mapPoint)
 					{
 						case 0:
-							resource = Instantiate(woodTile, new Vector3(x + xPos, 1f, y + yPos), Quaternion.identity, chunks[chunks.Count - 1].transform);
+							resource = Instantiate(woodTile, new Vector3(x + xPos, 1f, y + yPos), Quaternion.identity, newChunk.transform);
 							break;
 						case 1:
 						case 2:
-							resource = Instantiate(stoneTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, chunks[chunks.Count -1].transform);
+							resource = Instantiate(stoneTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, newChunk.transform);
 							break;
 							
 					}
-					tile = Instantiate(snowTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, chunks[chunks.Count -1].transform);
+					tile = Instantiate(snowTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, newChunk.transform);
 				}
 				else if (biome == "Rarething")
 				{
@@ -171,11 +171,11 @@ public class MapGenerator : MonoBehaviour {
 						case 0:
 						case 1:
 						case 2:
-							resource = Instantiate(oreTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, chunks[chunks.Count - 1].transform);
+							resource = Instantiate(oreTile, new Vector3(x + xPos, 0.45f, y + yPos), Quaternion.identity, newChunk.transform);
 							break;
 							
 					}
-					tile = Instantiate(rareTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, chunks[chunks.Count - 1].transform);
+					tile = Instantiate(rareTile, new Vector3(x + xPos, 0f, y + yPos), Quaternion.identity, newChunk.transform);
 				}
                 tile.name = "Chunk" + _x + "," + _y;
 				if (resource != null)
