@@ -180,7 +180,7 @@ public class MapGenerator : MonoBehaviour {
                 tile.name = "Chunk" + _x + "," + _y;
 				if (resource != null)
 				{
-					resource.GetComponent<ResourcePatch>().ID = ((x + xPos).ToString()) + "," + ((y + yPos).ToString());
+					resource.GetComponent<ResourcePatch>().ID = (x + xPos) + "," + (y + yPos);
                     resource.GetComponent<ResourcePatch>().CheckID();
 				}
                 builder.tiles.Add(tile);
