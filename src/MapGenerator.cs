@@ -48,10 +48,10 @@ public class MapGenerator : MonoBehaviour {
 			float xCheck = tracker.transform.position.x / xSize;
 			float yCheck = tracker.transform.position.z / ySize;
 
-			int xRenderMax = Mathf.FloorToInt((int)xCheck + renderXMax);
-			int xRenderMin = Mathf.FloorToInt((int)xCheck + renderXMin);
-			int yRenderMax = Mathf.FloorToInt((int)yCheck + renderYMax);
-			int yRenderMin = Mathf.FloorToInt((int)yCheck + renderYMin);
+			int xRenderMax = (int)xCheck + renderXMax;
+			int xRenderMin = (int)xCheck + renderXMin;
+			int yRenderMax = (int)yCheck + renderYMax;
+			int yRenderMin = (int)yCheck + renderYMin;
 
 			List<GameObject> renderedChunks = new List<GameObject>();
 
