@@ -12,9 +12,8 @@ public static class Noise {
 		{
 			for (int y = 0; y < mapHeight; y++)
 			{
-				int noise = 0;
                 System.Random rand = new System.Random(seed);
-                noise = rand.Next();
+                int noise = rand.Next();
 				rand = new System.Random(Mathf.Abs(noise* (x + chunkX * mapWidth)));
                 noise = rand.Next();
                 rand = new System.Random(Mathf.Abs(noise * (y + chunkY * mapHeight)));
