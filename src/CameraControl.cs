@@ -8,7 +8,7 @@ public class CameraControl : MonoBehaviour
 
     void LateUpdate()
     {
-        targetSize += Input.mouseScrollDelta.y * -1 ;
+        targetSize -= Input.mouseScrollDelta.y;
         targetSize = Mathf.Clamp(targetSize, 3f, 7f);
         Camera.main.orthographicSize = Mathf.Clamp(Mathf.Lerp(Camera.main.orthographicSize, targetSize, Time.deltaTime), 3f, 7f);
 
